@@ -212,7 +212,7 @@ namespace Recognition.Language
             LogConversationPrediction(message, conversationPrediction);
 
 
-            return new CluResponse(typeof(CluResponse), message, conversationPrediction, _useFloatingNumberWorkaround);
+            return new CluResponse(message, conversationPrediction, _useFloatingNumberWorkaround);
           }
 
           catch (Exception e)

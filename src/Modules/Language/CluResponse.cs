@@ -66,7 +66,7 @@ class CluResponse : ILanguageRecognitionResponse
                     foreach (var resolution in entity.Resolutions)
                     {
                         // Floating numbers are sometimes recognized as other types, so check for them first
-                        string value = RecognizeFloatingNumber(entity) ?? resolution.Value.ToString();
+                        string value = (_userFloatingNumberWorkaround ? RecognizeFloatingNumber(entity) : null) ?? resolution.Value.ToString();
                         var info = new EntityInfo();
                         info.StartIndex = (long)entity.Offset;
                         info.Length = (long)entity.Length;

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.Json;
@@ -21,6 +23,8 @@ namespace Recognition.Tests
 
         static readonly string[] _files = { "KeyService.Prod.json", "KeyService.Staging.json", "AdditionalVoiceAssistantSettings.json" };
 
+        readonly List<string> _microphones = new List<string>();
+
         protected TestFiles()
         {
             Dispose();
@@ -28,9 +32,9 @@ namespace Recognition.Tests
 
         public void Dispose()
         {
-            foreach (string file in _files)
+            foreach (string file in _microphones.Concat(_files.Select(f => Path.Combine(AppContext.BaseDirectory, f))))
             {
-                File.Delete(Path.Combine(AppContext.BaseDirectory, file));
+                File.Delete(file);
             }
         }
 
@@ -68,9 +72,10 @@ namespace Recognition.Tests
             return new CluServer(url, Path.Combine(AppContext.BaseDirectory, "SampleProject.json"), "clu-key");
         }
 
-        protected static string Microphone(params string[] utterances)
+        protected string Microphone(params string[] utterances)
         {
             string path = Path.GetTempFileName();
+            _microphones.Add(path);
             File.WriteAllLines(path, utterances);
             return path;
         }

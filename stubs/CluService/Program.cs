@@ -1,3 +1,4 @@
+// Stand-in for Azure's conversational language understanding (CLU) service: the program that serves CluServer.
 using System;
 using System.Threading;
 

@@ -9,7 +9,7 @@ namespace Microsoft.CognitiveServices.Speech.Audio
     /// <summary>
     /// The microphone a recognizer listens to.
     /// </summary>
-    public sealed class AudioConfig : IDisposable
+    public sealed class AudioConfig
     {
         readonly string _deviceName;
         TextReader _reader;
@@ -43,14 +43,6 @@ namespace Microsoft.CognitiveServices.Speech.Audio
             lock (this)
             {
                 return _reader.ReadLine();
-            }
-        }
-
-        public void Dispose()
-        {
-            if (_deviceName != null)
-            {
-                _reader?.Dispose();
             }
         }
     }

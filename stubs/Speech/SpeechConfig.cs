@@ -14,9 +14,9 @@ namespace Microsoft.CognitiveServices.Speech
 
         public static SpeechConfig FromSubscription(string subscriptionKey, string region) => new SpeechConfig(subscriptionKey, region);
 
-        public string SubscriptionKey { get; }
+        internal string SubscriptionKey { get; }
 
-        public string Region { get; }
+        internal string Region { get; }
 
         public string SpeechRecognitionLanguage { get; set; }
     }

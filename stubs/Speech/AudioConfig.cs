@@ -35,11 +35,10 @@ namespace Microsoft.CognitiveServices.Speech.Audio
         }
 
         /// <summary>
-        /// The next utterance heard, or null when there is nothing left to hear.
+        /// The next utterance heard, or null when there is nothing left to hear. The recognizers open the microphone first.
         /// </summary>
         internal string Listen()
         {
-            Open();
             lock (this)
             {
                 return _reader.ReadLine();

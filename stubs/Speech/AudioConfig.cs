@@ -1,8 +1,11 @@
 // Stand-in for the Speech SDK's audio input (Microsoft.CognitiveServices.Speech.Audio), which is not served here.
 // Its microphone hears text, not sound: a microphone is a text file, one utterance a line, and the default
-// microphone is the lines typed on standard input. Each AudioConfig hears its device from the first line.
+// microphone is the lines typed on standard input, kept once for the process. Each AudioConfig hears its device
+// from the first line.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 
 namespace Microsoft.CognitiveServices.Speech.Audio
 {
@@ -11,8 +14,13 @@ namespace Microsoft.CognitiveServices.Speech.Audio
     /// </summary>
     public sealed class AudioConfig
     {
+        static readonly List<string> _typedLines = new List<string>();
+        static Thread _typing;
+        static bool _typingEnded;
+
         readonly string _deviceName;
         TextReader _reader;
+        int _typedLinesHeard;
 
         AudioConfig(string deviceName)
         {
@@ -28,21 +36,69 @@ namespace Microsoft.CognitiveServices.Speech.Audio
         /// </summary>
         internal void Open()
         {
+            if (_deviceName == null)
+            {
+                lock (_typedLines)
+                {
+                    if (_typing == null)
+                    {
+                        _typing = new Thread(KeepTypedLines) { IsBackground = true };
+                        _typing.Start();
+                    }
+                }
+                return;
+            }
+
             lock (this)
             {
-                _reader ??= _deviceName == null ? Console.In : new StreamReader(new FileStream(_deviceName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+                _reader ??= new StreamReader(new FileStream(_deviceName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
             }
         }
 
         /// <summary>
-        /// The next utterance heard, or null when there is nothing left to hear. The recognizers open the microphone first.
+        /// The next utterance heard, or null when there is nothing left to hear. The default microphone waits until
+        /// the next line has been typed. The recognizers open the microphone first.
         /// </summary>
         internal string Listen()
         {
-            lock (this)
+            if (_deviceName != null)
             {
-                return _reader.ReadLine();
+                lock (this)
+                {
+                    return _reader.ReadLine();
+                }
             }
+
+            lock (_typedLines)
+            {
+                while (_typedLinesHeard == _typedLines.Count && !_typingEnded)
+                {
+                    Monitor.Wait(_typedLines);
+                }
+                return _typedLinesHeard < _typedLines.Count ? _typedLines[_typedLinesHeard++] : null;
+            }
+        }
+
+        static void KeepTypedLines()
+        {
+            string line;
+            do
+            {
+                line = Console.In.ReadLine();
+                lock (_typedLines)
+                {
+                    if (line == null)
+                    {
+                        _typingEnded = true;
+                    }
+                    else
+                    {
+                        _typedLines.Add(line);
+                    }
+                    Monitor.PulseAll(_typedLines);
+                }
+            }
+            while (line != null);
         }
     }
 }

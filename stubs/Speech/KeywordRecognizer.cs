@@ -68,7 +68,7 @@ namespace Microsoft.CognitiveServices.Speech
                         // Nothing to hear yet
                         await Task.Delay(50).ConfigureAwait(false);
                     }
-                    else if (line.Contains(model.Keyword, StringComparison.OrdinalIgnoreCase))
+                    else if (!stop.IsCancellationRequested && line.Contains(model.Keyword, StringComparison.OrdinalIgnoreCase))
                     {
                         var result = new KeywordRecognitionResult(model.Keyword, stopwatch.Elapsed);
                         Recognized?.Invoke(this, new KeywordRecognitionEventArgs(result));

@@ -40,6 +40,37 @@ namespace Recognition.Tests
         }
 
         [Fact]
+        public async Task KeywordAndSpeechBothHearALineTypedOnTheDefaultMicrophone()
+        {
+            string product = NewProduct();
+            KeyService("Prod", Speech(product), Clu(product));
+            var gatherer = Gather(product);
+            Console.SetIn(new StringReader("Computer, switch off the lounge light" + Environment.NewLine));
+            var keyword = RecognitionFactory.CreateKeywordRecognitionInstance();
+            var heard = new BlockingCollection<string>();
+            keyword.KeywordRecognized += (s, e) => heard.Add(e.Text);
+            keyword.Initialize();
+            keyword.Enable(null);
+            _ = keyword.StartKeywordRecognitionAsync("Computer");
+
+            Assert.True(heard.TryTake(out string spotted, 5000));
+            Assert.Equal("Computer", spotted);
+            await keyword.StopKeywordRecognitionAsync();
+            keyword.Disable();
+
+            var speech = RecognitionFactory.CreateSpeechRecognitionInstance();
+            string recognized = null;
+            speech.SpeechRecognized += (s, e) => recognized = e.Text;
+            speech.Initialize(product, ProductVersion, "en-US");
+            speech.Enable(null);
+            await speech.RecognizeOnceAsync().WaitAsync(TimeSpan.FromSeconds(5));
+
+            Assert.Equal("Computer, switch off the lounge light", recognized);
+            speech.Destroy();
+            RecognitionFactory.ReleaseServiceDefinitionsGatherer(gatherer);
+        }
+
+        [Fact]
         public async Task UnknownKeywordStartsNothing()
         {
             var keyword = RecognitionFactory.CreateKeywordRecognitionInstance();

@@ -17,13 +17,25 @@ namespace Microsoft.CognitiveServices.Speech
         RuntimeError,
     }
 
+    public enum ResultReason
+    {
+        NoMatch,
+        RecognizingSpeech,
+        RecognizedSpeech,
+        RecognizedKeyword,
+        Canceled,
+    }
+
     public class SpeechRecognitionResult
     {
-        public SpeechRecognitionResult(string text, TimeSpan duration)
+        public SpeechRecognitionResult(ResultReason reason, string text, TimeSpan duration)
         {
+            Reason = reason;
             Text = text;
             Duration = duration;
         }
+
+        public ResultReason Reason { get; }
 
         public string Text { get; }
 
@@ -32,7 +44,7 @@ namespace Microsoft.CognitiveServices.Speech
 
     public class KeywordRecognitionResult : SpeechRecognitionResult
     {
-        public KeywordRecognitionResult(string text, TimeSpan duration) : base(text, duration)
+        public KeywordRecognitionResult(ResultReason reason, string text, TimeSpan duration) : base(reason, text, duration)
         {
         }
     }
@@ -57,7 +69,7 @@ namespace Microsoft.CognitiveServices.Speech
 
     public class SpeechRecognitionCanceledEventArgs : SpeechRecognitionEventArgs
     {
-        public SpeechRecognitionCanceledEventArgs(CancellationErrorCode errorCode, string errorDetails) : base(new SpeechRecognitionResult(string.Empty, TimeSpan.Zero))
+        public SpeechRecognitionCanceledEventArgs(CancellationErrorCode errorCode, string errorDetails) : base(new SpeechRecognitionResult(ResultReason.Canceled, string.Empty, TimeSpan.Zero))
         {
             ErrorCode = errorCode;
             ErrorDetails = errorDetails;

@@ -70,12 +70,12 @@ namespace Microsoft.CognitiveServices.Speech
                     }
                     else if (!stop.IsCancellationRequested && line.Contains(model.Keyword, StringComparison.OrdinalIgnoreCase))
                     {
-                        var result = new KeywordRecognitionResult(model.Keyword, stopwatch.Elapsed);
+                        var result = new KeywordRecognitionResult(ResultReason.RecognizedKeyword, model.Keyword, stopwatch.Elapsed);
                         Recognized?.Invoke(this, new KeywordRecognitionEventArgs(result));
                         return result;
                     }
                 }
-                return new KeywordRecognitionResult(string.Empty, stopwatch.Elapsed);
+                return new KeywordRecognitionResult(ResultReason.NoMatch, string.Empty, stopwatch.Elapsed);
             });
         }
 

@@ -14,6 +14,7 @@ namespace Microsoft.CognitiveServices.Speech
     {
         readonly SpeechConfig _speechConfig;
         readonly AudioConfig _audioConfig;
+        bool _disposed;
 
         public event EventHandler<SessionEventArgs> SessionStarted;
         public event EventHandler<SessionEventArgs> SessionStopped;
@@ -53,7 +54,7 @@ namespace Microsoft.CognitiveServices.Speech
                     if (string.IsNullOrWhiteSpace(text))
                     {
                         // No match: nothing heard
-                        result = new SpeechRecognitionResult(string.Empty, stopwatch.Elapsed);
+                        result = new SpeechRecognitionResult(ResultReason.NoMatch, string.Empty, stopwatch.Elapsed);
                     }
                     else
                     {
@@ -61,9 +62,9 @@ namespace Microsoft.CognitiveServices.Speech
                         string[] words = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                         for (int i = 1; i <= words.Length; i++)
                         {
-                            Recognizing?.Invoke(this, new SpeechRecognitionEventArgs(new SpeechRecognitionResult(string.Join(' ', words, 0, i), stopwatch.Elapsed)));
+                            Recognizing?.Invoke(this, new SpeechRecognitionEventArgs(new SpeechRecognitionResult(ResultReason.RecognizingSpeech, string.Join(' ', words, 0, i), stopwatch.Elapsed)));
                         }
-                        result = new SpeechRecognitionResult(text.Trim(), stopwatch.Elapsed);
+                        result = new SpeechRecognitionResult(ResultReason.RecognizedSpeech, text.Trim(), stopwatch.Elapsed);
                     }
                     Recognized?.Invoke(this, new SpeechRecognitionEventArgs(result));
                     if (result.Text.Length > 0)
@@ -72,6 +73,8 @@ namespace Microsoft.CognitiveServices.Speech
                     }
                 }
 
+                // A recognizer disposed in one of its own events can't end its session
+                ObjectDisposedException.ThrowIf(_disposed, this);
                 SessionStopped?.Invoke(this, new SessionEventArgs());
                 return result;
             });
@@ -84,6 +87,7 @@ namespace Microsoft.CognitiveServices.Speech
 
         public void Dispose()
         {
+            _disposed = true;
         }
     }
 }

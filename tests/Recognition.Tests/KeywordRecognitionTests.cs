@@ -71,6 +71,19 @@ namespace Recognition.Tests
         }
 
         [Fact]
+        public async Task DisableEndsARecognitionStillListening()
+        {
+            var keyword = RecognitionFactory.CreateKeywordRecognitionInstance();
+            keyword.Initialize();
+            keyword.Enable(Microphone("good morning"));
+            Task listening = keyword.StartKeywordRecognitionAsync("Computer");
+
+            keyword.Disable();
+
+            await listening.WaitAsync(TimeSpan.FromSeconds(5));
+        }
+
+        [Fact]
         public async Task UnknownKeywordStartsNothing()
         {
             var keyword = RecognitionFactory.CreateKeywordRecognitionInstance();

@@ -68,6 +68,7 @@ namespace Recognition.Tests
                 await speech.RecognizeOnceAsync();
 
                 Assert.Equal(new[] { expected }, canceled);
+                Assert.True(speech.IsEnabled());
                 speech.Destroy();
                 RecognitionFactory.ReleaseServiceDefinitionsGatherer(gatherer);
             }

@@ -130,12 +130,14 @@ namespace Recognition.Speech
 
         void DestroyKeywordRecognizer()
         {
+            _keywordRecognitionModel?.Dispose();
             _keywordRecognitionModel = null;
 
             if (_keywordRecognizer != null)
             {
                 UnsubscribeKeywordRecognizerEvents();
 
+                _keywordRecognizer.Dispose();
                 _keywordRecognizer = null;
             }
         }

@@ -213,7 +213,13 @@ namespace Recognition.Speech
                 {
                     try
                     {
-                        await _speechRecognizer.RecognizeOnceAsync().ConfigureAwait(false);
+                        if ((await _speechRecognizer.RecognizeOnceAsync().ConfigureAwait(false)).Reason == ResultReason.Canceled)
+                        {
+                            // Renew the recognizer once its canceled recognition has ended, not in its own callback.
+                            string microphoneId = MicrophoneId;
+                            Disable();
+                            Enable(microphoneId);
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -323,10 +329,6 @@ namespace Recognition.Speech
             _isRecognizing = false;
 
             DebugOutputString("OnSpeechRecognizerCanceled: " + e?.ErrorDetails + e);
-
-            string microphoneId = MicrophoneId;
-            Disable();
-            Enable(microphoneId);
 
             CancellationErrors cancellationError = CancellationErrorCodeConverter.ToCancellationErrors(e?.ErrorCode ?? CancellationErrorCode.RuntimeError);
 

@@ -339,24 +339,24 @@ namespace Recognition.Speech
         {
             DebugOutputString("OnSpeechRecognizerRecognized: " + e);
 
-            if (e?.Result is not { } ecResult)
+            if (e?.Result is not { } result)
             {
                 return;
             }
 
-            SpeechRecognized?.Invoke(this, new RecognizedTextEventArgs(ecResult.Text, ecResult.Duration));
+            SpeechRecognized?.Invoke(this, new RecognizedTextEventArgs(result.Text, result.Duration));
         }
 
         void OnSpeechRecognizerRecognizing(object sender, SpeechRecognitionEventArgs e)
         {
             DebugOutputString("OnSpeechRecognizerRecognizing: " + e);
 
-            if (e?.Result is not { } ecResult)
+            if (e?.Result is not { } result)
             {
                 return;
             }
 
-            SpeechRecognizing?.Invoke(this, new RecognizedTextEventArgs(ecResult.Text, ecResult.Duration));
+            SpeechRecognizing?.Invoke(this, new RecognizedTextEventArgs(result.Text, result.Duration));
         }
 
         void OnSpeechRecognizerSpeechStartDetected(object sender, RecognitionEventArgs e)

@@ -246,16 +246,16 @@ namespace Recognition.Language
         
         if (entity.Resolutions != null)
         {
-          foreach (var resolationIntent in entity.Resolutions)
+          foreach (var resolution in entity.Resolutions)
           {
-            Logging.FSLog(LogSpeechControl.General, $"{resolationIntent.ResolutionKind}:{resolationIntent.Value}");
+            Logging.FSLog(LogSpeechControl.General, $"{resolution.ResolutionKind}:{resolution.Value}");
           }
         }
         else if (entity?.ExtraInformation != null)
         {
-          foreach (var extraInformationIntent in entity.ExtraInformation)
+          foreach (var extraInformation in entity.ExtraInformation)
           {
-            Logging.FSLog(LogSpeechControl.General, $"{extraInformationIntent.ExtraInformationKind}:{extraInformationIntent.Key}");
+            Logging.FSLog(LogSpeechControl.General, $"{extraInformation.ExtraInformationKind}:{extraInformation.Key}");
           }
         }
       }

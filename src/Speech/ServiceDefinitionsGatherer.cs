@@ -164,7 +164,6 @@ namespace Recognition
             endpoint.endpoint = definition.EndPoint;
             endpoint.slot = "Production";
             endpoint.key = definition.ServiceKey;
-            endpoint.endpoint = definition.EndPoint;
 
             return endpoint;
         }

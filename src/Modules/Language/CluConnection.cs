@@ -81,7 +81,6 @@ namespace Recognition.Language
       // Clear all references
       _productName = null;
       _deploymentName = null;
-      _productName = null;
       _productVersion = null;
       _predictionLanguage = null;
       _cluClient = null;
